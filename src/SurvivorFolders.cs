@@ -202,9 +202,9 @@ namespace SurvivorFolders
 
         void SortSurvivor(SurvivorDef survivorDef, string Context) {
 
-            // Survivors for which the local user already has the required entitlement are skipped
-            // here, so only the rest are sorted into folders.
-            if (survivorDef.CheckLocalUserHasRequiredEntitlement())
+            // Survivors whose required entitlement the local user lacks are skipped here, so only
+            // the ones the player may pick are sorted into folders.
+            if (!survivorDef.CheckLocalUserHasRequiredEntitlement())
             {
                 return;
             }
