@@ -16,7 +16,7 @@ namespace SurvivorFolders
         public static object selectControllerInstance;
 
         /// <summary>
-        /// The prefix does nothing; it is kept as written.
+        /// The prefix does nothing.
         /// </summary>
         [HarmonyPrefix]
         public static void Build_patch(object __instance){ // dont mind, this needs to be patched just for the method to be generated
