@@ -96,7 +96,7 @@ namespace SurvivorFolders
 
             Color color;
 
-            bool didConvert = ColorUtility.TryParseHtmlString(hex, out color);
+            ColorUtility.TryParseHtmlString(hex, out color);
 
             return color;
         }
@@ -109,8 +109,6 @@ namespace SurvivorFolders
             Log.Init(Logger);
 
             LoadBundle();
-
-            var charselectbar = GetComponent<CharacterSelectBarController>();
 
             // Harmony
             var harmony = new HarmonyLib.Harmony("com.KingEnderBrine.ScrollableLobbyUI");
@@ -460,7 +458,6 @@ namespace SurvivorFolders
                 // Get survivor
                 foreach (var survivor in pack.survivorDefs)
                 {
-                    string name = survivor.cachedName;
                     // Sorting happens before orig builds the catalog, so groups are filled once
                     // per catalog init; a second init would add duplicates.
                     SortSurvivor(survivor, pack.identifier);
